@@ -38,9 +38,10 @@ namespace DupliCasa
                 BackColor = Theme.ControlBg,
                 ForeColor = Theme.Text
             };
-            // ItemCheck fires before the checked state changes, so a handler that calls GetChecked
-            // here sees the state before the click.
-            _list.ItemCheck += (_, __) => SelectionChanged?.Invoke();
+            // ItemCheck fires before the checked state changes, so SelectionChanged is posted to run
+            // after it and GetChecked sees the new state. Before the list has a handle, callers
+            // refresh after their own changes.
+            _list.ItemCheck += (_, __) => { if (_list.IsHandleCreated) _list.BeginInvoke(new Action(() => SelectionChanged?.Invoke())); };
 
             _btnAll = new Button { Text = "All", Width = 90, Height = 26 };
             _btnNone = new Button { Text = "None", Width = 90, Height = 26 };

@@ -928,6 +928,8 @@ FlowLayoutPanel row2 = new FlowLayoutPanel
             if (catDev != null)    catDev.Text = en ? "Development files" : "Fichiers développement";
             if (catData != null)   catData.Text = en ? "Data / backup files" : "Données / sauvegardes";
             if (catSystem != null) catSystem.Text = en ? "System files (danger)" : "Fichiers système (danger)";
+            foreach (var dd in new[] { ddOffice, ddMedia, ddArchive, ddAdobe, ddDev, ddData, ddSystem })
+                dd?.SetButtonLabels(en ? "All" : "Tout", en ? "None" : "Aucun");
 
             chkEnableMove.Text = en ? "Enable moving files" : "Activer le déplacement des fichiers";
             chkKeepTree.Text = en
@@ -1367,10 +1369,9 @@ if (token.IsCancellationRequested)
                 }
                 string path = allFilesAll[i];
                 // Skips everything already under the duplicates folder so files moved by an
-                // earlier run are not matched again and moved into themselves. The test is a plain
-                // prefix, so a sibling folder whose name starts with "!DupliCasa_Duplicates" is
-                // skipped as well.
-                if (path.StartsWith(duplicatesFolder, StringComparison.OrdinalIgnoreCase))
+                // earlier run are not matched again and moved into themselves. The separator keeps
+                // a sibling folder whose name starts with "!DupliCasa_Duplicates" in the scan.
+                if (path.StartsWith(duplicatesFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     continue;
                 scanned.Add(path);
             }
