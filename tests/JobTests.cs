@@ -99,15 +99,20 @@ namespace DupliCasa.Tests
         public void TypeFileBesideTheExecutableFillsTheCategories()
         {
             string typeFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "type-fichier01.txt");
-            File.WriteAllText(typeFile, "// Documents bureautiques\n.doc\n.odt\n// Archives\n.zip\n");
             try
             {
+                File.WriteAllText(typeFile, "// Documents bureautiques\n.doc\n.odt\n// Archives\n.zip\n");
                 using (var h = new Harness())
                 {
                     Assert.Equal("2 selected", h.Get<Label>("lblSelOffice").Text);
                     Assert.Equal("0 selected", h.Get<Label>("lblSelMedia").Text);
                     Assert.Equal("1 selected", h.Get<Label>("lblSelArchive").Text);
                 }
+
+                // Nothing usable in the file: the built-in lists are used.
+                File.WriteAllText(typeFile, "// Inconnu\n.doc\n");
+                using (var h = new Harness())
+                    Assert.Equal("54 selected", h.Get<Label>("lblSelOffice").Text);
             }
             finally
             {

@@ -17,10 +17,6 @@ namespace DupliCasa.Tests
             string typeFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "type-fichier01.txt");
             try
             {
-                File.WriteAllText(typeFile, "// Inconnu\n.doc\n");
-                using (var h = new Harness())
-                    Assert.Equal("54 selected", h.Get<Label>("lblSelOffice").Text);
-
                 File.WriteAllText(typeFile,
                     "// Office et média\n.DOC\n.doc\nodt\n// Inconnu\n.mp3\n// Archives\n.tar.gz\n");
                 using (var h = new Harness())
@@ -30,10 +26,10 @@ namespace DupliCasa.Tests
                     Assert.Equal("1 selected", h.Get<Label>("lblSelArchive").Text);
                     h.Write("x.tar.gz", "same bytes", ageDays: 3);
                     h.Write("y.tar.gz", "same bytes");
-                    h.Write("a.gz", "same bytes");
+                    string plainGz = h.Write("a.gz", "same bytes");
                     h.Scan();
                     Assert.Contains("Groups found: 1", h.Log);
-                    Assert.DoesNotContain("a.gz", h.Log);
+                    Assert.DoesNotContain(plainGz, h.Log);
                 }
             }
             finally
