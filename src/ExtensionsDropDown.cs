@@ -48,8 +48,8 @@ namespace DupliCasa
             Theme.StyleNeutralButton(_btnAll);
             Theme.StyleNeutralButton(_btnNone);
 
-            // SetItemChecked raises ItemCheck for each item, so SelectionChanged fires once per
-            // item and then once more after the loop.
+            // SetItemChecked raises ItemCheck for each item, so SelectionChanged is posted once per
+            // item and raised once more after the loop.
             _btnAll.Click += (_, __) => { for (int i = 0; i < _list.Items.Count; i++) _list.SetItemChecked(i, true); SelectionChanged?.Invoke(); };
             _btnNone.Click += (_, __) => { for (int i = 0; i < _list.Items.Count; i++) _list.SetItemChecked(i, false); SelectionChanged?.Invoke(); };
 
