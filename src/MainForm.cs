@@ -1182,6 +1182,7 @@ private async void BtnScan_Click(object sender, EventArgs e)
 
             btnScan.Enabled = false;
             btnBrowse.Enabled = false;
+            cmbLanguage.Enabled = false;
             // A new token source is made per scan; Stop cancels it and the finally block disposes
             // and clears it, so a later Stop click with no scan running does nothing.
             _scanCts = new CancellationTokenSource();
@@ -1251,6 +1252,7 @@ private async void BtnScan_Click(object sender, EventArgs e)
                 _scanCts = null;
                 btnScan.Enabled = true;
                 btnBrowse.Enabled = true;
+                cmbLanguage.Enabled = true;
                 // Resets the bar in case the scan ended while it was in marquee mode, for example
                 // after an exception.
                 SetProgressStyleMarquee(false);
@@ -1338,9 +1340,25 @@ private async void BtnScan_Click(object sender, EventArgs e)
 
             SetProgressStyleMarquee(true);
             string[] allFilesAll;
-            // Any single inaccessible subfolder makes GetFiles throw for the whole tree, which
-            // ends the scan with a logged message after closing both writers.
-            try { allFilesAll = Directory.GetFiles(rootFolder, "*", SearchOption.AllDirectories); }
+            // Walks the tree folder by folder so an unreadable subfolder is skipped; only an
+            // unreadable scan folder ends the scan with a logged message after closing both writers.
+            try
+            {
+                var listed = new List<string>();
+                var folders = new Queue<string>();
+                folders.Enqueue(rootFolder);
+                while (folders.Count > 0)
+                {
+                    string folder = folders.Dequeue();
+                    try
+                    {
+                        listed.AddRange(Directory.GetFiles(folder));
+                        foreach (string sub in Directory.GetDirectories(folder)) folders.Enqueue(sub);
+                    }
+                    catch (UnauthorizedAccessException) { if (folder == rootFolder) throw; }
+                }
+                allFilesAll = listed.ToArray();
+            }
             catch (Exception ex)
             {
                 SetProgressStyleMarquee(false);

@@ -69,9 +69,9 @@ namespace DupliCasa
             b.FlatAppearance.BorderSize = 1;
             b.FlatAppearance.MouseOverBackColor = hover;
             b.FlatAppearance.MouseDownBackColor = hover;
-            // Each call builds a new bold Font from the current one, so restyling a button keeps
-            // it bold.
-            b.Font = new Font(b.Font, FontStyle.Bold);
+            // A bold Font is built only once, so restyling a button keeps it bold without a new
+            // Font each time.
+            if (!b.Font.Bold) b.Font = new Font(b.Font, FontStyle.Bold);
             b.Cursor = Cursors.Hand;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -68,6 +69,39 @@ namespace DupliCasa.Tests
                 Thread.Sleep(5);
             }
             Application.DoEvents();
+        }
+
+        [DllImport("libc")]
+        private static extern int chmod(string path, int mode);
+
+        [DllImport("libc")]
+        private static extern int geteuid();
+
+        [DllImport("libc")]
+        private static extern int seteuid(int uid);
+
+        /// <summary>
+        /// Scans as a user who may not open the given subfolder; root, who opens any folder,
+        /// scans as nobody.
+        /// </summary>
+        public void ScanWithout(string locked)
+        {
+            bool root = geteuid() == 0;
+            chmod(locked, 0);
+            if (root)
+            {
+                chmod(Root, Convert.ToInt32("777", 8));
+                seteuid(65534);
+            }
+            try
+            {
+                Scan();
+            }
+            finally
+            {
+                if (root) seteuid(0);
+                chmod(locked, Convert.ToInt32("755", 8));
+            }
         }
 
         /// <summary>

@@ -128,7 +128,8 @@ namespace DupliCasa.Tests
                 string original = h.Write("z.txt", "same text", ageDays: 3);
                 string copy = h.Write(Path.Combine("sub", "a.txt"), "same text");
                 string other = h.Write("b.txt", "some text");
-                h.Scan();
+                string locked = Path.GetDirectoryName(h.Write(Path.Combine("locked", "c.txt"), "same text"));
+                h.ScanWithout(locked);
 
                 Assert.Contains("[ORIGINAL] " + original, h.Log);
                 Assert.Contains("[DUPLICATE] " + copy, h.Log);
