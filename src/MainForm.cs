@@ -1339,12 +1339,12 @@ private async void BtnScan_Click(object sender, EventArgs e)
             }
 
             SetProgressStyleMarquee(true);
-            string[] allFilesAll;
+            string[] listedFiles;
             // Walks the tree folder by folder so an unreadable subfolder is skipped; only an
             // unreadable scan folder ends the scan with a logged message after closing both writers.
             try
             {
-                var listed = new List<string>();
+                var found = new List<string>();
                 var folders = new Queue<string>();
                 folders.Enqueue(rootFolder);
                 while (folders.Count > 0)
@@ -1352,12 +1352,12 @@ private async void BtnScan_Click(object sender, EventArgs e)
                     string folder = folders.Dequeue();
                     try
                     {
-                        listed.AddRange(Directory.GetFiles(folder));
+                        found.AddRange(Directory.GetFiles(folder));
                         foreach (string sub in Directory.GetDirectories(folder)) folders.Enqueue(sub);
                     }
                     catch (UnauthorizedAccessException) { if (folder == rootFolder) throw; }
                 }
-                allFilesAll = listed.ToArray();
+                listedFiles = found.ToArray();
             }
             catch (Exception ex)
             {
@@ -1377,7 +1377,7 @@ if (token.IsCancellationRequested)
             }
 
             var scanned = new List<string>();
-            for (int i = 0; i < allFilesAll.Length; i++)
+            for (int i = 0; i < listedFiles.Length; i++)
             {
                 if (token.IsCancellationRequested)
                 {
@@ -1385,7 +1385,7 @@ if (token.IsCancellationRequested)
                     SafeClose(dupWriter);
                     return;
                 }
-                string path = allFilesAll[i];
+                string path = listedFiles[i];
                 // Skips everything already under the duplicates folder so files moved by an
                 // earlier run are not matched again and moved into themselves. The separator keeps
                 // a sibling folder whose name starts with "!DupliCasa_Duplicates" in the scan.
