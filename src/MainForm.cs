@@ -987,7 +987,7 @@ FlowLayoutPanel row2 = new FlowLayoutPanel
                 if (string.IsNullOrWhiteSpace(txt)) return;
                 // Shows the stored tip explicitly on click, using the same 12-second lifetime as
                 // the hover delay.
-                optionToolTip.Show(txt, lbl, 0, lbl.Height + 2, 12000);
+                optionToolTip.Show(txt, lbl, 0, lbl.Height + 2, optionToolTip.AutoPopDelay);
             };
             return lbl;
         }
